@@ -55,11 +55,6 @@ namespace QLogFetch.Pages
             request.Method = "POST";
             request.ContentType = "application/json";
 
-            using (var writer = new System.IO.StreamWriter(request.GetRequestStream()))
-            {
-                writer.Write(body);
-            }
-
             // The management token is computed from the request URL; the key pair comes from the
             // account set in QueryLogs, so that must run first.
             string qiniuToken = Qiniu.Util.Auth.CreateManageToken(new Qiniu.Util.Mac(account.AccessKey, account.SecretKey), path);
@@ -67,6 +62,11 @@ namespace QLogFetch.Pages
 
             var v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             request.UserAgent = String.Format("QLogFetch/{0} (Windows; NET40)", v);
+
+            using (var writer = new System.IO.StreamWriter(request.GetRequestStream()))
+            {
+                writer.Write(body);
+            }
 
             using (var reader = new System.IO.StreamReader((request.GetResponse() as HttpWebResponse).GetResponseStream()))
             {

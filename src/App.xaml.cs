@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace QLogFetch
+{
+    public partial class App : Application
+    {
+    }
+}
