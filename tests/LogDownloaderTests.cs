@@ -66,17 +66,23 @@ namespace QLogFetch.Tests
         }
 
         [Fact]
-        public void LeavesACompleteFileAndRemovesItsCfg()
+        public void LeavesACompleteFileAndReplacesOneOfAnotherSize()
         {
             LogItem item = TestServer.CreateLog("complete.gz", 2000);
+            LogItem wrong = TestServer.CreateLog("wrong-size.gz", 3000);
             Directory.CreateDirectory(this.folder);
             File.WriteAllBytes(this.saved(item), new byte[2000]);
             this.writeCfg(item, item.Mtime);
+            File.WriteAllBytes(this.saved(wrong), new byte[100]);
+            File.WriteAllBytes(this.saved(wrong) + ".old", new byte[50]);
 
-            this.start(item);
+            this.start(item, wrong);
 
-            Assert.True(TestServer.WaitFor(() => !File.Exists(Path.Combine(this.folder, "Refs", item.Name + ".cfg"))));
+            Assert.True(TestServer.WaitFor(() => !File.Exists(Path.Combine(this.folder, "Refs", item.Name + ".cfg"))
+                && File.Exists(this.saved(wrong)) && new FileInfo(this.saved(wrong)).Length == 3000));
             Assert.Equal(new byte[2000], File.ReadAllBytes(this.saved(item)));
+            Assert.Equal(TestServer.Content(wrong), File.ReadAllBytes(this.saved(wrong)));
+            Assert.Equal(new byte[100], File.ReadAllBytes(this.saved(wrong) + ".old"));
         }
 
         [Fact]

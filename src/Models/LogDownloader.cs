@@ -97,7 +97,15 @@ namespace QLogFetch.Models
                 return;
             }
 
-            resumeableDownload(sfn, sfc, sfnTemp, url, targetSize, mTime);
+            try
+            {
+                resumeableDownload(sfn, sfc, sfnTemp, url, targetSize, mTime);
+            }
+            catch (IOException)
+            {
+                // An item queued again while its first download still runs finds its files in
+                // use; the first download goes on.
+            }
         }
 
         private static bool isInsideFolder(string folder, string path)
@@ -115,13 +123,14 @@ namespace QLogFetch.Models
         private void resumeableDownload(string sfn, string sfc, string sfnTemp, string url, long targetSize, long mTime)
         {            
             FileStream fs;
+            Stream stream = null;
             long pos = 0;
             
             if (File.Exists(sfn))
             {
                 FileInfo fi = new FileInfo(sfn);
                 // A finished file of the expected size counts as done; a file of a different size
-                // is renamed to .old, and that move fails if a .old file already exists.
+                // is renamed to .old, in place of any .old file left by an earlier run.
                 if (fi.Length == targetSize)
                 {
                     File.Delete(sfc);
@@ -129,6 +138,7 @@ namespace QLogFetch.Models
                 }
                 else
                 {
+                    File.Delete(sfn + ".old");
                     File.Move(sfn, sfn + ".old");
                 }
             }
@@ -179,12 +189,10 @@ namespace QLogFetch.Models
 
                 if (pos > 0)
                 {
-                    // The start offset is cast to int, so offsets beyond 2 GB cannot be requested
-                    // correctly.
-                    wr.AddRange((int)pos);
+                    wr.AddRange(pos);
                 }
 
-                Stream stream = wr.GetResponse().GetResponseStream();
+                stream = wr.GetResponse().GetResponseStream();
 
                 byte[] buffer = new byte[4096];
                 int bytesRead = stream.Read(buffer, 0, 4096);
@@ -206,6 +214,12 @@ namespace QLogFetch.Models
             catch (Exception)
             {
                 fs.Close();
+                // Closing the response stream releases the connection after a cancel or a failed
+                // read.
+                if (stream != null)
+                {
+                    stream.Close();
+                }
             }
 
             // The file is renamed into place only when the byte count reaches the listed size.
