@@ -41,10 +41,17 @@ namespace QLogFetch.Pages
             var v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             request.UserAgent = String.Format("QLogFetch/{0} (Windows; NET40)", v);
 
-            using (var reader = new System.IO.StreamReader((request.GetResponse() as HttpWebResponse).GetResponseStream()))
+            try
             {
-                FusionDomainsResult result = JsonConvert.DeserializeObject<FusionDomainsResult>(reader.ReadToEnd());
-                this.ListBox_Domains.ItemsSource = result != null ? result.DomainInfos : null;
+                using (var reader = new System.IO.StreamReader((request.GetResponse() as HttpWebResponse).GetResponseStream()))
+                {
+                    FusionDomainsResult result = JsonConvert.DeserializeObject<FusionDomainsResult>(reader.ReadToEnd());
+                    this.ListBox_Domains.ItemsSource = result != null ? result.DomainInfos : null;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format("获取域名列表失败：{0}", ex.Message));
             }
         }
 

@@ -63,59 +63,70 @@ namespace QLogFetch.Pages
             var v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             request.UserAgent = String.Format("QLogFetch/{0} (Windows; NET40)", v);
 
-            using (var writer = new System.IO.StreamWriter(request.GetRequestStream()))
+            try
             {
-                writer.Write(body);
-            }
-
-            using (var reader = new System.IO.StreamReader((request.GetResponse() as HttpWebResponse).GetResponseStream()))
-            {
-                string resultS = reader.ReadToEnd();
-
-                FusionLogsResult result = JsonConvert.DeserializeObject<FusionLogsResult>(resultS);
-                if (result != null && result.Data != null)
+                using (var writer = new System.IO.StreamWriter(request.GetRequestStream()))
                 {
-                    Dictionary<string, List<LogInfo>> logItems = result.Data;
-                    foreach (string domain in logItems.Keys)
+                    writer.Write(body);
+                }
+
+                using (var reader = new System.IO.StreamReader((request.GetResponse() as HttpWebResponse).GetResponseStream()))
+                {
+                    string resultS = reader.ReadToEnd();
+
+                    FusionLogsResult result = JsonConvert.DeserializeObject<FusionLogsResult>(resultS);
+                    if (result != null && result.Data != null)
                     {
-                        List<LogInfo> dataSet = logItems[domain];
-                        if (dataSet != null && dataSet.Count > 0)
+                        Dictionary<string, List<LogInfo>> logItems = result.Data;
+                        foreach (string domain in logItems.Keys)
                         {
-                            foreach (LogInfo li in dataSet)
+                            List<LogInfo> dataSet = logItems[domain];
+                            if (dataSet != null && dataSet.Count > 0)
                             {
-                                // The check runs on this worker thread, but the add happens later
-                                // on the UI thread, so two days queried at once can both pass it
-                                // for the same name.
-                                if (!this.logNames.Contains(li.Name))
+                                foreach (LogInfo li in dataSet)
                                 {
-                                    string n = li.Name;
-                                    // A name containing "v2" loses its first three characters for
-                                    // display and for the saved file name, while logNames keeps
-                                    // the full name.
-                                    if (n.Contains("v2")) n = n.Substring(3);
-
-                                    LogItem item = new LogItem
+                                    // The check runs on this worker thread, and again on the UI
+                                    // thread where the add happens, so two days queried at once
+                                    // cannot both add the same name.
+                                    if (!this.logNames.Contains(li.Name))
                                     {
-                                        Domain = domain,
-                                        Day = day,
-                                        Name = n,
-                                        Size = li.Size,
-                                        Mtime = li.Mtime,
-                                        Url = li.Url
-                                    };
+                                        string n = li.Name;
+                                        // A name containing "v2" loses its first three characters for
+                                        // display and for the saved file name, while logNames keeps
+                                        // the full name.
+                                        if (n.Contains("v2")) n = n.Substring(3);
 
-                                    // Both collections change only on the UI thread, so the bound
-                                    // grid is never touched from a worker.
-                                    Dispatcher.Invoke(new Action(() =>
-                                    {
-                                        this.logNames.Add(li.Name);
-                                        this.logResults.Add(item);
-                                    }), null);
+                                        LogItem item = new LogItem
+                                        {
+                                            Domain = domain,
+                                            Day = day,
+                                            Name = n,
+                                            Size = li.Size,
+                                            Mtime = li.Mtime,
+                                            Url = li.Url
+                                        };
+
+                                        // Both collections change only on the UI thread, so the bound
+                                        // grid is never touched from a worker.
+                                        Dispatcher.Invoke(new Action(() =>
+                                        {
+                                            if (!this.logNames.Contains(li.Name))
+                                            {
+                                                this.logNames.Add(li.Name);
+                                                this.logResults.Add(item);
+                                            }
+                                        }), null);
+                                    }
                                 }
                             }
                         }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                // A failed day is reported on the UI thread instead of ending the program.
+                Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(String.Format("查询 {0} 的日志失败：{1}", day, ex.Message))));
             }
         }
 
