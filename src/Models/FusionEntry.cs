@@ -10,7 +10,7 @@ namespace QLogFetch.Models
         /// </summary>
         public static string HOST = "fusion.qiniuapi.com";
         public static string QLOG = "/v2/tune/log/list";
-        public static string DOMIANS = "/v2/domains";   
+        public static string DOMAINS = "/v2/domains";   
     }
 
     public class FusionDomainsResult

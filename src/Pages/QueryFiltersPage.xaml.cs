@@ -30,7 +30,7 @@ namespace QLogFetch.Pages
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             Account account = this.mainWindow.GetAccount();
-            string path = string.Format("http://{0}{1}", FusionEntry.HOST, FusionEntry.DOMIANS);
+            string path = string.Format("http://{0}{1}", FusionEntry.HOST, FusionEntry.DOMAINS);
 
             HttpWebRequest request = WebRequest.Create(path) as HttpWebRequest;
             request.Method = "GET";
