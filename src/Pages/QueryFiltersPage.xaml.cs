@@ -43,7 +43,7 @@ namespace QLogFetch.Pages
 
             try
             {
-                using (var reader = new System.IO.StreamReader((request.GetResponse() as HttpWebResponse).GetResponseStream()))
+                using (var reader = new System.IO.StreamReader(request.GetResponse().GetResponseStream()))
                 {
                     FusionDomainsResult result = JsonConvert.DeserializeObject<FusionDomainsResult>(reader.ReadToEnd());
                     this.ListBox_Domains.ItemsSource = result != null ? result.DomainInfos : null;

@@ -70,11 +70,9 @@ namespace QLogFetch.Pages
                     writer.Write(body);
                 }
 
-                using (var reader = new System.IO.StreamReader((request.GetResponse() as HttpWebResponse).GetResponseStream()))
+                using (var reader = new System.IO.StreamReader(request.GetResponse().GetResponseStream()))
                 {
-                    string resultS = reader.ReadToEnd();
-
-                    FusionLogsResult result = JsonConvert.DeserializeObject<FusionLogsResult>(resultS);
+                    FusionLogsResult result = JsonConvert.DeserializeObject<FusionLogsResult>(reader.ReadToEnd());
                     if (result != null && result.Data != null)
                     {
                         Dictionary<string, List<LogInfo>> logItems = result.Data;
