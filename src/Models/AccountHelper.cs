@@ -32,8 +32,7 @@ namespace QLogFetch.Models
 
             var statResult = bucketManager.Stat("NONE_EXIST_BUCKET", "NONE_EXIST_KEY");
 
-            int result = statResult.Code;
-            switch (result)
+            switch (statResult.Code)
             {
                 case 200: // OK
                 case 631: // 只在pandora上出现, 631的时候不存在NONE_EXIST_BUCKET和NONE_EXIST_KEY
